@@ -6,7 +6,7 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=$root/.run
-mkdir -p "$run/maildir"
+mkdir -p "$run"
 
 packages="mono-devel mono-fastcgi-server4 libmono-system-web-mvc3.0-cil libmono-system-web-http4.0-cil
   libmono-microsoft-web-infrastructure1.0-cil ca-certificates-mono nginx mariadb-server python3-aiosmtpd openssl curl"

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using MySqlConnector;
@@ -52,10 +53,11 @@ namespace Belnenix.Tests
             return Regex.Match((string)last["msg"], @"\b\d{6}\b").Value;
         }
 
-        // The mails in the mail stand-in's Maildir sent to the address.
+        // The bodies of the mails in the mail stand-in's Maildir sent to the address.
         public static string[] Mails(string address)
         {
-            return Directory.GetFiles(Path.Combine(Run, "maildir", "new")).Select(File.ReadAllText).Where(m => m.Contains(address)).ToArray();
+            return Directory.GetFiles(Path.Combine(Run, "maildir", "new")).Select(File.ReadAllText).Where(m => m.Contains("X-RcptTo: " + address))
+                .Select(m => m.Split("\n\n", 2)).Select(m => m[0].Contains("base64") ? Encoding.UTF8.GetString(Convert.FromBase64String(m[1])) : m[1]).ToArray();
         }
 
         // Sends a code of auth_type by the send_sms action, checks it, and returns auth_idx and the code.
