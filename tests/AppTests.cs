@@ -50,18 +50,6 @@ namespace Belnenix.Tests
             Assert.Equal(logged + 1, (long)Scalar("SELECT COUNT(*) FROM tb_log WHERE page = 'App/Set_Appid_update'"));
         }
 
-        const string Beacon = "beacon_uuid=E2C56DB5-DFFB-48D2-B060-D0F5A71096E0&Major=1&Minor=1&check_ip=10.0.0.1&la=37.49&lo=127.02&gps_enable=Y";
-
-        // Opens a visit at the seeded shop 1 (10 coins an hour) and moves its start back by the minutes; returns the certkey.
-        public static string Visit(int u_idx, int minutesAgo)
-        {
-            var opened = Get($"App/Set_Check_Insert?u_idx={u_idx}&{Beacon}");
-            Assert.Equal(1, Code(opened));
-            string certkey = (string)opened["check_certkey"];
-            Scalar("UPDATE tb_check SET check_in_date = check_in_date - INTERVAL @m MINUTE WHERE certkey = @k", ("@m", minutesAgo), ("@k", certkey));
-            return certkey;
-        }
-
         [Fact]
         public void CheckInsert_OpensAVisitAtASeededBeacon_AndRefusesAnUnknownBeacon()
         {
