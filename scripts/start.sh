@@ -21,13 +21,11 @@ for f in schema procedures seed; do mariadb < "$root/db/$f.sql"; done
 
 dotnet build "$root/src/Belnenix.csproj" -nologo -v q
 
-# the mail server's self-signed certificate, trusted by Mono through ca-certificates-mono
-if [ ! -f "$run/smtp.crt" ]; then
+# the mail server's self-signed certificate, made once a machine and trusted by Mono through ca-certificates-mono
+crt=/usr/local/share/ca-certificates/belnenix-smtp.crt key=/etc/ssl/private/belnenix-smtp.key
+if [ ! -f "$crt" ] || [ ! -f "$key" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
-    -keyout "$run/smtp.key" -out "$run/smtp.crt" 2>/dev/null
-fi
-if ! cmp -s "$run/smtp.crt" /usr/local/share/ca-certificates/belnenix-smtp.crt; then
-  cp "$run/smtp.crt" /usr/local/share/ca-certificates/belnenix-smtp.crt
+    -keyout "$key" -out "$crt" 2>/dev/null
   update-ca-certificates >/dev/null 2>&1
 fi
 
@@ -39,7 +37,7 @@ start() { # name, command...: stops the one started before, then starts it in th
 }
 start sms /usr/bin/python3 "$root/stubs/sms_gateway.py" 127.0.0.1 8025 "$run/sms_outbox.jsonl"
 # the sender accounts and passwords that MailLib's caller and SendTempPassword log in with
-start smtp /usr/bin/python3 "$root/stubs/smtp_server.py" localhost 8587 "$run/maildir" "$run/smtp.crt" "$run/smtp.key" \
+start smtp /usr/bin/python3 "$root/stubs/smtp_server.py" localhost 8587 "$run/maildir" "$crt" "$key" \
   'sender@mailer.example:<MAIL_PASSWORD>' 'sender@mailer.example:<SMTP_PASSWORD>'
 start fastcgi fastcgi-mono-server4 --applications=/:"$root/src" --socket=tcp:127.0.0.1:9100
 
