@@ -996,6 +996,7 @@ namespace Belnenix.Controllers
 
                     if (ResultCode != 1)
                     {
+                        Dictionary.Add("ResultCode", ResultCode);
                         resultOBJ.Add(Dictionary);
                         resultJSON = JsonConvert.SerializeObject(resultOBJ, Formatting.Indented);
 

@@ -102,7 +102,7 @@ namespace Belnenix.Tests
         }
 
         [Fact]
-        public void TempuserJoin_TurnsTheTempUserIntoAMember()
+        public void TempuserJoin_TurnsTheTempUserIntoAMember_AndAnswersAlreadyJoinForAJoinedPhone()
         {
             int u_idx = (int)Get($"App/Set_Userinfo_Tempuser_Insert?device_id=dev-{NewPhone()}&os_type=android")["o_uidx"];
             string phone = NewPhone();
@@ -113,6 +113,9 @@ namespace Belnenix.Tests
             var user = Get($"User/Get_Userinfo?u_idx={u_idx}")["ResultData"][0];
             Assert.Equal(1, (int)user["u_status"]);
             Assert.Equal(phone, (string)user["phone"]);
+
+            int other = (int)Get($"App/Set_Userinfo_Tempuser_Insert?device_id=dev-{NewPhone()}&os_type=android")["o_uidx"];
+            Assert.Equal(-20, Code(Post("User/Set_Userinfo_Tempuser_Join", new { u_idx = other, auth_idx, phone, auth_num = code, pwd = "pw", pwd2 = "pw" })));
         }
 
         [Fact]
