@@ -69,7 +69,7 @@ namespace Belnenix.Controllers
                     int u_status = Convert.ToInt32(userinfo.Rows[0]["u_status"]);
 
                     Dictionary.Add("ResultCode", EnumMgr.ErrorCode.AlreadyJoin);
-                    Dictionary.Add("ResultData", userinfo);
+                    Dictionary.Add("ResultData", userinfo.DefaultView.ToTable(false, "u_status"));
                     resultOBJ.Add(Dictionary);
                     resultJSON = JsonConvert.SerializeObject(resultOBJ, Formatting.Indented);
                     return Content(resultJSON);
@@ -1384,11 +1384,14 @@ namespace Belnenix.Controllers
                                         "web", "param", page + "/" + MethodBase.GetCurrentMethod().Name
                                     , Request.Form.ToString(), Request.QueryString.ToString(), IP);
 
+                    resultOBJ.Add(Dictionary);
+                    resultJSON = JsonConvert.SerializeObject(resultOBJ, Formatting.Indented);
                     return Content(resultJSON);
                 }
 
             } catch (Exception ex) {
 
+                Dictionary["ResultCode"] = EnumMgr.ErrorCode.ApiError;
                 //로그적재
                 LogDac lg = new LogDac();
                 lg.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.ApiError, JsonConvert.SerializeObject(Dictionary, Formatting.Indented), ex.Message, "web", "Exception", 
@@ -1427,7 +1430,7 @@ namespace Belnenix.Controllers
                 smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
 
                 smtp.Credentials = new System.Net.NetworkCredential("sender@mailer.example", "<SMTP_PASSWORD>");
-                smtp.Send(msg);
+                using (msg) using (smtp) smtp.Send(msg);
             }
             catch (Exception ex)
             {

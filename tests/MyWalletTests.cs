@@ -54,12 +54,14 @@ namespace Belnenix.Tests
         }
 
         [Fact]
-        public void TempPasswordUpdate_MailsATempPasswordThatLogsIn()
+        public void TempPasswordUpdate_MailsATempPasswordThatLogsIn_AndAnswersParameterAndDatabaseErrors()
         {
             string phone = NewPhone();
             Join(phone, "forgotten");
             var (auth_idx, code) = CheckedCode("send_sms_for_password", 5, phone);
             string mail = $"user{phone}@example.org";
+            Assert.Equal(-10, Code(Get($"User/Set_Userinfo_TempPassword_update?auth_idx=x&auth_phone={phone}&auth_num={code}&userMail={mail}")));
+            Assert.Equal(-14, Code(Get($"User/Set_Userinfo_TempPassword_update?auth_idx={auth_idx}&auth_phone={phone}&auth_num={code}{code}&userMail={mail}")));
             Assert.Equal(1, Code(Get($"User/Set_Userinfo_TempPassword_update?auth_idx={auth_idx}&auth_phone={phone}&auth_num={code}&userMail={mail}")));
 
             string temp = Regex.Match(Mails(mail).Single(), @"\[([0-9a-f]{8})\]").Groups[1].Value;

@@ -5,7 +5,7 @@ namespace Belnenix.Tests
     public class UserTests
     {
         [Fact]
-        public void SendSmsForJoin_TextsANewPhoneACode_AndAnswersAlreadyJoinWithTheRowOfAMember()
+        public void SendSmsForJoin_TextsANewPhoneACode_AndAnswersAlreadyJoinWithOnlyTheStatusOfAMember()
         {
             string phone = NewPhone();
             var sent = Get($"User/send_sms_for_join?auth_phone={phone}");
@@ -17,7 +17,7 @@ namespace Belnenix.Tests
             Join(phone, "pw");
             var again = Get($"User/send_sms_for_join?auth_phone={phone}");
             Assert.Equal(-20, Code(again));
-            Assert.Equal(phone, (string)again["ResultData"][0]["phone"]);
+            Assert.Equal("[{\"u_status\":1}]", again["ResultData"].ToJsonString());
         }
 
         [Fact]
