@@ -156,6 +156,8 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
+                ResultCode = (int)EnumMgr.ErrorCode.Err_Exception;
+
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Err_Exception, EnumMgr.ErrorCode.Err_Exception.ToString(), ex.Message, "web", "Exception", controllername + "/" + System.Reflection.MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), user_ip);
             }
@@ -218,7 +220,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultDic.Add("ResultCode", (int)EnumMgr.ErrorCode.Err_Exception);
+                resultDic["ResultCode"] = (int)EnumMgr.ErrorCode.Err_Exception;
 
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Err_Exception, JsonConvert.SerializeObject(resultDic, Formatting.Indented), ex.Message, "web", "Exception", controllername + "/" + System.Reflection.MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), user_ip);
@@ -287,7 +289,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultDic.Add("ResultCode", (int)EnumMgr.ErrorCode.Err_Exception);
+                resultDic["ResultCode"] = (int)EnumMgr.ErrorCode.Err_Exception;
 
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Err_Exception, JsonConvert.SerializeObject(resultDic, Formatting.Indented), ex.Message, "web", "Exception", controllername + "/" + System.Reflection.MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), user_ip);
@@ -353,7 +355,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                resultDic.Add("ResultCode", (int)EnumMgr.ErrorCode.Err_Exception);
+                resultDic["ResultCode"] = (int)EnumMgr.ErrorCode.Err_Exception;
 
                 LogDac logDac = new LogDac();
                 logDac.Usp_Web_Log_insert((int)EnumMgr.ErrorCode.Err_Exception, JsonConvert.SerializeObject(resultDic, Formatting.Indented), ex.Message, "web", "Exception", controllername + "/" + System.Reflection.MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), user_ip);

@@ -52,7 +52,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", Velveria.Framework.Manager.EnumMgr.ErrorCode.Exception);
+                dicResult["ResultCode"] = Velveria.Framework.Manager.EnumMgr.ErrorCode.Exception;
                 new LogDac().Usp_Web_Log_insert((int)Velveria.Framework.Manager.EnumMgr.ErrorCode.Exception, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message, "web", "Exception", controller_name + "/" + MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), uip);
             }
 
@@ -245,7 +245,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception e)
             {
-                dicResult.Add("ResultCode", Velveria.Framework.Manager.EnumMgr.ErrorCode.Exception);
+                dicResult["ResultCode"] = Velveria.Framework.Manager.EnumMgr.ErrorCode.Exception;
                 new LogDac().Usp_Web_Log_insert((int)Velveria.Framework.Manager.EnumMgr.ErrorCode.Exception, JsonConvert.SerializeObject(dicResult, Formatting.Indented), e.Message, "web", "Exception", controller_name + "/" + MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), uip);
             }
 
