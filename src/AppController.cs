@@ -378,7 +378,7 @@ namespace Belnenix.Controllers
             }
             catch (Exception ex)
             {
-                ResultCode = -1;
+                ResultCode = (int)EnumMgr.ErrorCode.Failure;
                 errorMsg = ex.Message;
 
                 LogDac logDac = new LogDac();

@@ -34,7 +34,7 @@ namespace Belnenix.Controllers
                     var dt = donationDac.Usp_Web_Get_Donation_list(page, out totalpage);
 
                     resultDic.Add("totalpage", totalpage);
-                    resultDic.Add("ResultCode", 1);
+                    resultDic.Add("ResultCode", (int)EnumMgr.ErrorCode.Success);
                     resultDic.Add("ResultData", dt);
                 }
                 else
@@ -77,7 +77,7 @@ namespace Belnenix.Controllers
                     DonationDac donationDac = new DonationDac();
                     var dt = donationDac.Usp_Web_Get_Donation_detail(d_idx);
 
-                    resultDic.Add("ResultCode", 1);
+                    resultDic.Add("ResultCode", (int)EnumMgr.ErrorCode.Success);
                     resultDic.Add("ResultData", dt);
                 }
                 else
@@ -124,7 +124,7 @@ namespace Belnenix.Controllers
                     var dt = donationDac.Usp_Web_Get_Donation_History(d_idx, page, out totalPage);
 
                     resultDic.Add("totalPage", totalPage);
-                    resultDic.Add("ResultCode", 1);
+                    resultDic.Add("ResultCode", (int)EnumMgr.ErrorCode.Success);
                     resultDic.Add("ResultData", dt);
                 }
                 else

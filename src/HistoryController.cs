@@ -40,7 +40,7 @@ namespace Belnenix.Controllers
                     HistoryDac dac = new HistoryDac();
                     DataTable dt = dac.Usp_Web_Get_History_min_List(u_idx, page,out totalpage);
 
-                    dicResult.Add("ResultCode", 1);
+                    dicResult.Add("ResultCode", Velveria.Framework.Manager.EnumMgr.ErrorCode.Success);
                     dicResult.Add("ResultData", dt);
                     dicResult.Add("totalpage", totalpage);
                 }
@@ -86,7 +86,7 @@ namespace Belnenix.Controllers
                     HistoryDac dac = new HistoryDac();
                     DataTable dt = dac.Usp_Web_Get_History_Coin_List(u_idx, page, out totalpage);
 
-                    dicResult.Add("ResultCode", 1);
+                    dicResult.Add("ResultCode", Velveria.Framework.Manager.EnumMgr.ErrorCode.Success);
                     dicResult.Add("ResultData", dt);
                     dicResult.Add("totalpage", totalpage);
                 }
@@ -132,7 +132,7 @@ namespace Belnenix.Controllers
                     HistoryDac dac = new HistoryDac();
                     DataTable dt = dac.Usp_Web_Get_History_Coupon_List(u_idx, page, out totalpage);
 
-                    dicResult.Add("ResultCode", 1);
+                    dicResult.Add("ResultCode", Velveria.Framework.Manager.EnumMgr.ErrorCode.Success);
                     dicResult.Add("ResultData", dt);
                     dicResult.Add("totalpage", totalpage);
                 }
@@ -179,7 +179,7 @@ namespace Belnenix.Controllers
                     HistoryDac dac = new HistoryDac();
                     DataTable dt = dac.Usp_Web_Get_History_Donation_List(u_idx, page, out totalpage,out sumcoin);
 
-                    dicResult.Add("ResultCode", 1);
+                    dicResult.Add("ResultCode", Velveria.Framework.Manager.EnumMgr.ErrorCode.Success);
                     dicResult.Add("ResultData", dt);
                     dicResult.Add("totalpage", totalpage);
                     dicResult.Add("SumCoin", sumcoin);
@@ -227,7 +227,7 @@ namespace Belnenix.Controllers
 
                     dicResult.Add("ResultCode", ret);
 
-                    if (ret != 1)
+                    if (ret != (int)Velveria.Framework.Manager.EnumMgr.ErrorCode.Success)
                     {
                         listResult.Add(dicResult);
                         strResult = JsonConvert.SerializeObject(listResult, Formatting.Indented);
@@ -279,7 +279,7 @@ namespace Belnenix.Controllers
 
                     dicResult.Add("ResultCode", ret);
 
-                    if (ret != 1)
+                    if (ret != (int)Velveria.Framework.Manager.EnumMgr.ErrorCode.Success)
                     {
                         listResult.Add(dicResult);
                         strResult = JsonConvert.SerializeObject(listResult, Formatting.Indented);
@@ -331,7 +331,7 @@ namespace Belnenix.Controllers
 
                     dicResult.Add("ResultCode", ret);
 
-                    if (ret != 1)
+                    if (ret != (int)Velveria.Framework.Manager.EnumMgr.ErrorCode.Success)
                     {
                         listResult.Add(dicResult);
                         strResult = JsonConvert.SerializeObject(listResult, Formatting.Indented);

@@ -135,7 +135,7 @@ namespace Belnenix.Controllers
                     dicResult.Add("ResultCode", ret);
                     dicResult.Add("deleteDate", deletedate);
 
-                    if (ret != 1)
+                    if (ret != (int)Velveria.Framework.Manager.EnumMgr.ErrorCode.Success)
                     {
                         listResult.Add(dicResult);
                         strResult = JsonConvert.SerializeObject(listResult, Formatting.Indented);

@@ -115,7 +115,7 @@ namespace Belnenix.Controllers
                 }
                 else
                 {
-                    result_code = -1;
+                    result_code = (int)EnumMgr.ErrorCode.Failure;
                     auth_idx = -1;
                     auth_count = 0;
                 }
@@ -214,7 +214,7 @@ namespace Belnenix.Controllers
                 int auth_count = 0;
                 int ResultCode = user.Usp_Web_Set_Auth_Insert(2, auth_phone, sms.CertCode, ref auth_idx, ref auth_count, ref endDate);
 
-                if (ResultCode == 1)
+                if (ResultCode == (int)EnumMgr.ErrorCode.Success)
                 {
                     Dictionary.Add("ResultCode", ResultCode);
                     Dictionary.Add("auth_idx", auth_idx);
@@ -374,7 +374,7 @@ namespace Belnenix.Controllers
 
                     int result = user.Usp_Web_Set_Auth_Insert(3, model.auth_phone, sms.CertCode, ref auth_idx, ref auth_count, ref endDate);
 
-                    if (result == 1)
+                    if (result == (int)EnumMgr.ErrorCode.Success)
                     {
                         Dictionary.Add("ResultCode", result);
                         Dictionary.Add("auth_idx", auth_idx);
@@ -626,7 +626,7 @@ namespace Belnenix.Controllers
                     Dictionary.Add("block_endDate", endDate);
 
                     //인증번호 확인테이블 인서트가 실패했을때만 return
-                    if (result_code != 1)
+                    if (result_code != (int)EnumMgr.ErrorCode.Success)
                     {
                         Dictionary["ResultCode"] = EnumMgr.ErrorCode.AuthNumberError;
                         resultOBJ.Add(Dictionary);
@@ -790,7 +790,7 @@ namespace Belnenix.Controllers
 
                 //인증번호 다시 체크
                 int auth_result = user.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
-                if (auth_result != 1)
+                if (auth_result != (int)EnumMgr.ErrorCode.Success)
                 {
                     Dictionary.Add("ResultCode", EnumMgr.ErrorCode.AuthNumberError);
                     resultOBJ.Add(Dictionary);
@@ -818,7 +818,7 @@ namespace Belnenix.Controllers
                                                                 model.birth_month, model.birth_day, model.email, model.sex, model.addr,
                                                                     model.device_id, model.app_id, model.os_type, out u_idx);
 
-                if (ResultCode != 1)
+                if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                 {
                     Dictionary.Add("ResultCode", ResultCode);
                     resultOBJ.Add(Dictionary);
@@ -892,7 +892,7 @@ namespace Belnenix.Controllers
 
                 //인증번호 다시 체크
                 int auth_result = user.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
-                if (auth_result != 1)
+                if (auth_result != (int)EnumMgr.ErrorCode.Success)
                 {
                     Dictionary.Add("ResultCode", EnumMgr.ErrorCode.AuthNumberError);
                     resultOBJ.Add(Dictionary);
@@ -909,7 +909,7 @@ namespace Belnenix.Controllers
 
 
                 Dictionary.Add("ResultCode", ResultCode);
-                if (ResultCode != 1)
+                if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                 {
                     resultOBJ.Add(Dictionary);
                     resultJSON = JsonConvert.SerializeObject(resultOBJ, Formatting.Indented);
@@ -977,7 +977,7 @@ namespace Belnenix.Controllers
 
                     //인증번호 다시 체크
                     int auth_result = user.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
-                    if (auth_result != 1)
+                    if (auth_result != (int)EnumMgr.ErrorCode.Success)
                     {
                         Dictionary.Add("ResultCode", EnumMgr.ErrorCode.AuthNumberError);
                         resultOBJ.Add(Dictionary);
@@ -994,7 +994,7 @@ namespace Belnenix.Controllers
                                                                         model.device_id, model.app_id, model.os_type);
 
 
-                    if (ResultCode != 1)
+                    if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                     {
                         Dictionary.Add("ResultCode", ResultCode);
                         resultOBJ.Add(Dictionary);
@@ -1064,7 +1064,7 @@ namespace Belnenix.Controllers
 
                     //인증번호 다시 체크
                     int auth_result = user.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
-                    if (auth_result != 1)
+                    if (auth_result != (int)EnumMgr.ErrorCode.Success)
                     {
                         Dictionary.Add("ResultCode", EnumMgr.ErrorCode.AuthNumberError);
                         resultOBJ.Add(Dictionary);
@@ -1149,7 +1149,7 @@ namespace Belnenix.Controllers
 
                 UserDac user = new UserDac();
                 DataTable userinfo = user.Usp_Web_Get_Userinfo_By_idx(u_idx, "");
-                Dictionary.Add("ResultCode", 1);
+                Dictionary.Add("ResultCode", EnumMgr.ErrorCode.Success);
                 Dictionary.Add("ResultData", userinfo);
             }
             catch (Exception ex)
@@ -1212,7 +1212,7 @@ namespace Belnenix.Controllers
 
                     //인증번호 다시 체크
                     int auth_result = user.Usp_Web_Get_Auth_Check(model.auth_idx, model.phone, model.auth_num);
-                    if (auth_result != 1)
+                    if (auth_result != (int)EnumMgr.ErrorCode.Success)
                     {
                         Dictionary.Add("ResultCode", EnumMgr.ErrorCode.AuthNumberError);
                         resultOBJ.Add(Dictionary);
@@ -1233,7 +1233,7 @@ namespace Belnenix.Controllers
                     int ResultCode = user.Usp_Web_Set_Userinfo_Hold(model.phone);
 
                     Dictionary.Add("ResultCode", ResultCode);
-                    if (ResultCode != 1)
+                    if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                     {
                         resultOBJ.Add(Dictionary);
                         resultJSON = JsonConvert.SerializeObject(resultOBJ, Formatting.Indented);
@@ -1321,7 +1321,7 @@ namespace Belnenix.Controllers
 
                     //인증번호 다시 체크
                     int auth_result = user.Usp_Web_Get_Auth_Check(model.auth_idx, model.auth_phone, model.auth_num);
-                    if (auth_result != 1)
+                    if (auth_result != (int)EnumMgr.ErrorCode.Success)
                     {
                         Dictionary.Add("ResultCode", EnumMgr.ErrorCode.AuthNumberError);
                         resultOBJ.Add(Dictionary);
@@ -1341,7 +1341,7 @@ namespace Belnenix.Controllers
                     int ResultCode = user.Usp_Web_Set_Userinfo_TempPassword_update(model.auth_idx, model.auth_phone, model.auth_num, out userTempPwd);
 
                     Dictionary.Add("ResultCode", ResultCode);
-                    if (ResultCode != 1)
+                    if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                     {
                         resultOBJ.Add(Dictionary);
                         resultJSON = JsonConvert.SerializeObject(resultOBJ, Formatting.Indented);
