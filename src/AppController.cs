@@ -173,10 +173,7 @@ namespace Belnenix.Controllers
 
             var controllername = ControllerContext.RouteData.Values["controller"].ToString();
 
-            List<object> resultObject = new List<object>();
             Dictionary<string, object> resultDic = new Dictionary<string, object>();
-
-            string jsonString = string.Empty;
 
             try
             {
@@ -199,9 +196,6 @@ namespace Belnenix.Controllers
 
                     if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                     {
-                        resultObject.Add(resultDic);
-                        jsonString = JsonConvert.SerializeObject(resultObject, Formatting.Indented);
-
                         LogDac logDac = new LogDac();
                         logDac.Usp_Web_Log_insert(ResultCode, JsonConvert.SerializeObject(resultDic, Formatting.Indented), "ResultCode != 1", "web", "param", controllername + "/" + System.Reflection.MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), user_ip);
                     }
@@ -237,10 +231,7 @@ namespace Belnenix.Controllers
 
             var controllername = ControllerContext.RouteData.Values["controller"].ToString();
 
-            List<object> resultObject = new List<object>();
             Dictionary<string, object> resultDic = new Dictionary<string, object>();
-
-            string jsonString = string.Empty;
 
             try
             {
@@ -266,9 +257,6 @@ namespace Belnenix.Controllers
 
                     if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                     {
-                        resultObject.Add(resultDic);
-                        jsonString = JsonConvert.SerializeObject(resultObject, Formatting.Indented);
-
                         LogDac logDac = new LogDac();
                         logDac.Usp_Web_Log_insert(ResultCode, JsonConvert.SerializeObject(resultDic, Formatting.Indented), "ResultCode != 1", "web", "param", controllername + "/" + System.Reflection.MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), user_ip);
 
@@ -306,10 +294,7 @@ namespace Belnenix.Controllers
 
             var controllername = ControllerContext.RouteData.Values["controller"].ToString();
 
-            List<object> resultObject = new List<object>();
             Dictionary<string, object> resultDic = new Dictionary<string, object>();
-
-            string jsonString = string.Empty;
 
             try
             {
@@ -332,9 +317,6 @@ namespace Belnenix.Controllers
 
                     if (ResultCode != (int)EnumMgr.ErrorCode.Success)
                     {
-                        resultObject.Add(resultDic);
-                        jsonString = JsonConvert.SerializeObject(resultObject, Formatting.Indented);
-
                         LogDac logDac = new LogDac();
                         logDac.Usp_Web_Log_insert(ResultCode, JsonConvert.SerializeObject(resultDic, Formatting.Indented), "ResultCode != 1", "web", "param", controllername + "/" + System.Reflection.MethodInfo.GetCurrentMethod().Name, Request.Form.ToString(), Request.QueryString.ToString(), user_ip);
 

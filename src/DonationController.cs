@@ -22,8 +22,6 @@ namespace Belnenix.Controllers
             List<object> resultObject = new List<object>();
             Dictionary<string, object> resultDic = new Dictionary<string, object>();
 
-            string jsonString = string.Empty;
-
             int totalpage = 0;
 
             try

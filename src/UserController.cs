@@ -66,8 +66,6 @@ namespace Belnenix.Controllers
                 DataTable userinfo = user.Usp_Web_Get_Userinfo_By_phone(auth_phone);
                 if (userinfo.Rows.Count > 0)
                 {
-                    int u_status = Convert.ToInt32(userinfo.Rows[0]["u_status"]);
-
                     Dictionary.Add("ResultCode", EnumMgr.ErrorCode.AlreadyJoin);
                     Dictionary.Add("ResultData", userinfo.DefaultView.ToTable(false, "u_status"));
                     resultOBJ.Add(Dictionary);
