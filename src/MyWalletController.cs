@@ -166,7 +166,7 @@ namespace Belnenix.Controllers
         //코인 자동교환 설정 수정
 
         [System.Web.Mvc.HttpPost]
-        public System.Web.Mvc.ContentResult Set_CoinAutoExchange_Update(CoinAutoExchangeLeave model)
+        public System.Web.Mvc.ContentResult Set_CoinAutoExchange_Update(CoinAutoExchangeUpdate model)
         {
             string uip = Request.UserHostAddress;
             string controller_name = ControllerContext.RouteData.Values["controller"].ToString();

@@ -22,7 +22,7 @@ namespace Belnenix.Models
         public string addr { get; set; }
     }
 
-    public class CoinAutoExchangeLeave
+    public class CoinAutoExchangeUpdate
     {
         public int u_idx { get; set; }
         public string coin_auto_exchange { get; set; }
